@@ -20,6 +20,8 @@ namespace SurveyStats
 
         public void Initialize(string title)
         {
+            // A dialog closed without Create leaves no project from an earlier use.
+            project = null;
             try
             {
                 this.Title = title;

@@ -23,6 +23,8 @@ namespace SurveyStats
 
         public void Initialize()
         {
+            // A dialog closed without Load leaves no project from an earlier use.
+            project = null;
             lvProjects.ItemsSource = MainWindow.db.GetProjects();
         }
 

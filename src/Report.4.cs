@@ -94,7 +94,7 @@ namespace SurveyStats
                 controlPropertiesPart1 = wsp.AddNewPart<ControlPropertiesPart>("rId" + (3 * i + offset).ToString());
 
                 controlPropertiesPart1.FormControlProperties = new DocumentFormat.OpenXml.Office2010.Excel.FormControlProperties();
-                controlPropertiesPart1.FormControlProperties.ObjectType = DocumentFormat.OpenXml.Office2010.Excel.ObjectTypeValues.Checkbox;
+                controlPropertiesPart1.FormControlProperties.ObjectType = DocumentFormat.OpenXml.Office2010.Excel.ObjectTypeValues.CheckBox;
                 controlPropertiesPart1.FormControlProperties.LockText = true;
                 controlPropertiesPart1.FormControlProperties.NoThreeD = true;
 
