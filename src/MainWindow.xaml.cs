@@ -314,7 +314,7 @@ namespace SurveyStats
                 XDocument xdoc;
                 // DTDs are rejected and no external resources are resolved, so an imported file
                 // must be plain XML. A file that contains a DOCTYPE fails to load and the import
-                // stops silently.
+                // stops with a message.
                 System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
                 settings.DtdProcessing = System.Xml.DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
@@ -327,7 +327,7 @@ namespace SurveyStats
                 // get new project code
                 newWindow.Initialize("Import Project");
                 // The root must hold PI, County and Date elements. If any is absent, Element
-                // returns null, the Value access throws, and the catch ends the import with no
+                // returns null, the Value access throws, and the catch ends the import with a
                 // message.
                 newWindow.Populate(xroot.Element("PI").Value.ToString(), xroot.Element("County").Value.ToString(), xroot.Element("Date").Value.ToString());
                 newWindow.ShowDialog();
@@ -403,9 +403,9 @@ namespace SurveyStats
                 btnSave.Visibility = Visibility.Visible;
                 btnRefresh.Visibility = Visibility.Visible;
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                MessageBox.Show("The import stopped." + Environment.NewLine + ex.Message, "Import Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -427,9 +427,9 @@ namespace SurveyStats
 
                 XElement xProperties = new XElement("Properties");
                 xroot.Add(xProperties);
-                // The export also takes propertiesCur as it stands, so the file holds the rows
-                // that match the current search, in the current sort order.
-                foreach (Property property in propertiesCur)
+                // The export takes every parcel of the project, whatever the search shows, in the
+                // current sort order.
+                foreach (Property property in db.GetProperties(projectCur.PI, null, sort, direction))
                 {
                     XElement xProperty = new XElement("Property");
                     xProperty.Add(new XElement("District", property.District));
@@ -491,14 +491,14 @@ namespace SurveyStats
                     // user cancelled
                     return;
                 }
+                // Every parcel of the source project is copied, whatever the search shows.
+                List<Property> properties = db.GetProperties(projectCur.PI, null, sort, direction);
 
                 projectCur.PI = newWindow.project.PI;
                 projectCur.County = newWindow.project.County;
                 projectCur.Date = newWindow.project.Date;
 
-                // Only the rows currently in propertiesCur are copied. While a search is active,
-                // that is the filtered subset, not every parcel of the source project.
-                foreach (Property property in propertiesCur)
+                foreach (Property property in properties)
                 {
                     // projectCur.PI has already been switched to the new code above, so each copy
                     // is added to the new project and the source rows stay untouched.
@@ -919,9 +919,10 @@ namespace SurveyStats
             {
                 db.SaveChanges();
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                // The changes stay pending, so Save can be tried again.
+                MessageBox.Show("The changes were not saved." + Environment.NewLine + ex.Message, "Save Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -91,8 +91,9 @@ namespace SurveyStats
                 project.Date = dpDate.SelectedDate.Value.ToShortDateString();
                 this.Hide();
             }
-            catch
+            catch (Exception ex)
             {
+                tbStatus.Text = ex.Message;
             }
         }
 

@@ -19,6 +19,8 @@ namespace SurveyStats
         /// </summary>
         public static void GenerateStatsV2(string pi, bool pwMode)
         {
+            // A failure anywhere ends the report with a message and releases the document.
+            SpreadsheetDocument spreadsheetDocument = null;
             try
             {
                 string filespec = string.Empty;
@@ -48,7 +50,7 @@ namespace SurveyStats
                 List<Property> properties = MainWindow.db.GetProperties(pi, null);
 
                 // create the worksheet
-                SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook);
+                spreadsheetDocument = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook);
                 WorkbookPart workbookPart = spreadsheetDocument.AddWorkbookPart();
                 workbookPart.Workbook = new Workbook();
                 Workbook workbook = workbookPart.Workbook;
@@ -367,7 +369,7 @@ namespace SurveyStats
                 {
                     // handle PW Report
                     string subpath = PW.SelectProject();
-                    Program.Log(">>> FILESPEC = " + filespec + "\\PS_" + pi + ".xlsx");
+                    Program.Log(">>> FILESPEC = " + filespec);
                     // Both values start at -1 and are filled by reference in the call below.
                     // OpenSurveyStatsDoc uses them only when that call returns true.
                     long saveid = -1;
@@ -386,7 +388,11 @@ namespace SurveyStats
                 }
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("The Stats V2 report failed." + Environment.NewLine + ex.Message, "Report Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (spreadsheetDocument != null) spreadsheetDocument.Dispose();
+            }
         }
     }
 }

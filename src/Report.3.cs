@@ -19,11 +19,12 @@ namespace SurveyStats
         /// Builds the septic survey workbook for one project: title, project header, column
         /// headings, then one row per property with three checkboxes in column E. It writes to a
         /// temp file for upload when pwMode and the UsePW setting are both on, otherwise to a path
-        /// the user picks. Every exception is swallowed, so a failure anywhere ends the method with
-        /// no message, and a partly written file may be left behind.
+        /// the user picks. A failure anywhere ends the method with a message and releases the
+        /// document, and a partly written file may be left behind.
         /// </summary>
         public static void GenerateSeptic(Project project, bool pwMode)
         {
+            SpreadsheetDocument document = null;
             try
             {
                 string filespec = string.Empty;
@@ -51,7 +52,7 @@ namespace SurveyStats
                 List<Property> properties = MainWindow.db.GetProperties(project.PI);
 
                 // create the document
-                SpreadsheetDocument document = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook); ;
+                document = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook); ;
 
                 // The extended-properties part describes a single worksheet. Its HeadingPairs
                 // count "1" and its one title entry must stay in step with the one Sheet added to
@@ -448,7 +449,7 @@ namespace SurveyStats
                 cell.StyleIndex = 3;
                 newRow.Append(cell);
                 // DateTime.Parse uses the current culture and throws on text it cannot read. A
-                // throw here ends the whole report silently in the catch below.
+                // throw here ends the whole report in the catch below, which shows the error.
                 DateTime date = DateTime.Parse(project.Date);
                 // The date is stored as an OLE Automation serial number. Style 3 uses built-in
                 // number format 14 to show it as a date. For example, 1 Jan 2020 is stored as
@@ -624,7 +625,7 @@ namespace SurveyStats
                     // here filespec is always the temp file.
                     string folderID = PW.SelectProject();
 
-                    Program.Log(">>> FILESPEC = " + filespec + "\\ST_" + project.PI + ".xlsx");
+                    Program.Log(">>> FILESPEC = " + filespec);
 
                     long folder_id = -1, doc_id = -1;
 
@@ -648,8 +649,10 @@ namespace SurveyStats
                     System.Diagnostics.Process.Start(filespec);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("The Septic report failed." + Environment.NewLine + ex.Message, "Report Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (document != null) document.Dispose();
             }
         }
     }

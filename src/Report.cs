@@ -14,7 +14,8 @@ namespace SurveyStats
 		public static void GenerateStats( string pi, bool pwMode )
 		{
 			// Any exception, from the database, the date parse, file access or the upload, ends
-			// the export without a message.
+			// the export with a message, and a document already created is released.
+			SpreadsheetDocument document = null;
 			try
 			{
 				string filespec = String.Empty;
@@ -43,7 +44,7 @@ namespace SurveyStats
 				System.Collections.Generic.List<Property> lstProps = MainWindow.db.GetProperties( pi, null );
 				// Create writes to filespec, so an existing file there is replaced. The document
 				// must be saved and closed before it is opened or uploaded.
-				SpreadsheetDocument document = SpreadsheetDocument.Create( filespec, SpreadsheetDocumentType.Workbook );
+				document = SpreadsheetDocument.Create( filespec, SpreadsheetDocumentType.Workbook );
 				WorkbookPart workbookPart = document.AddWorkbookPart();
 				workbookPart.Workbook = new Workbook();
 				Workbook workbook = workbookPart.Workbook;
@@ -522,7 +523,7 @@ namespace SurveyStats
 				{
 					string name = PW.SelectProject();
 
-					Program.Log( ">>> FILESPEC = " + filespec + "\\PS_" + pi + ".xlsx" );
+					Program.Log( ">>> FILESPEC = " + filespec );
 
 					// -1 marks the ids as unset until SaveSurveyStatsDoc fills them through ref.
 					long fid = -1;
@@ -547,7 +548,11 @@ namespace SurveyStats
 					Process.Start( filespec );
 				}
 			}
-			catch {}
+			catch ( Exception ex )
+			{
+				MessageBox.Show( "The Stats report failed." + Environment.NewLine + ex.Message, "Report Failed", MessageBoxButtons.OK, MessageBoxIcon.Error );
+				if ( document != null ) document.Dispose();
+			}
 		}
 	}
 }
