@@ -241,9 +241,10 @@ namespace SurveyStats
                 btnUpdateConfirm.Visibility = Visibility.Hidden;
                 btnCancel.Visibility = Visibility.Hidden;
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                // The entered values stay in the boxes, so the step can be tried again.
+                MessageBox.Show("The parcel was not added." + Environment.NewLine + ex.Message, "Add Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -805,9 +806,9 @@ namespace SurveyStats
 
                 GetProperties();
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                MessageBox.Show("Not every parcel was removed." + Environment.NewLine + ex.Message, "Remove Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -881,9 +882,10 @@ namespace SurveyStats
                 btnUpdateConfirm.Visibility = Visibility.Hidden;
                 btnCancel.Visibility = Visibility.Hidden;
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                // The entered values stay in the boxes, so the step can be tried again.
+                MessageBox.Show("The parcel was not updated." + Environment.NewLine + ex.Message, "Update Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
