@@ -469,9 +469,9 @@ namespace SurveyStats
 
                 xdoc.Save(dlg.FileName);
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                MessageBox.Show("The project was not exported." + Environment.NewLine + ex.Message, "Export Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -537,9 +537,9 @@ namespace SurveyStats
                 btnSave.Visibility = Visibility.Visible;
                 btnRefresh.Visibility = Visibility.Visible;
             }
-            catch
+            catch (Exception ex)
             {
-                // do nothing
+                MessageBox.Show("Not every parcel was copied." + Environment.NewLine + ex.Message, "Copy Failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
