@@ -222,16 +222,16 @@ namespace SurveyStats
                 ss.CellFormats.Append(cfmtColHeader); // index 2
 
                 // date
-                CellFormat cfmtMeterDate = new CellFormat();
-                cfmtMeterDate.NumberFormatId = 14;
-                ss.CellFormats.Append(cfmtMeterDate); // index 3
+                CellFormat cfmtDate = new CellFormat();
+                cfmtDate.NumberFormatId = 14;
+                ss.CellFormats.Append(cfmtDate); // index 3
 
-                // data
-                CellFormat cfmtData = new CellFormat();
-                cfmtData.FontId = 2;
-                cfmtData.Alignment = new Alignment() { WrapText = true };
-                cfmtData.BorderId = 1;
-                ss.CellFormats.Append(cfmtData); // index 4
+                // data headings
+                CellFormat cfmtDataHeading = new CellFormat();
+                cfmtDataHeading.FontId = 2;
+                cfmtDataHeading.Alignment = new Alignment() { WrapText = true };
+                cfmtDataHeading.BorderId = 1;
+                ss.CellFormats.Append(cfmtDataHeading); // index 4
 
                 // data with botoom open border
                 CellFormat cfmtDataBdr = new CellFormat();
@@ -521,7 +521,7 @@ namespace SurveyStats
                 int i = 6;
                 // Shape ids start at 1024 and rise by three per property. For example, the fourth
                 // property (i = 9) gets ids 1033, 1034 and 1035.
-                int imgIndex = 1024;
+                int shapeId = 1024;
                 foreach (Property property in properties)
                 {
                     newRow = new Row();
@@ -579,9 +579,9 @@ namespace SurveyStats
                     // Each property uses three consecutive shape ids, one per checkbox. The slot
                     // argument 0, 1 or 2 puts each box on its own line of the three-line label in
                     // column E.
-                    AddCheckBox(controls, imgIndex++, i, sb, dp, wwp, 0);
-                    AddCheckBox(controls, imgIndex++, i, sb, dp, wwp, 1);
-                    AddCheckBox(controls, imgIndex++, i, sb, dp, wwp, 2);
+                    AddCheckBox(controls, shapeId++, i, sb, dp, wwp, 0);
+                    AddCheckBox(controls, shapeId++, i, sb, dp, wwp, 1);
+                    AddCheckBox(controls, shapeId++, i, sb, dp, wwp, 2);
 
                     cell = new Cell();
                     cell.CellReference = "F" + i.ToString();

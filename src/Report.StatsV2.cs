@@ -73,10 +73,10 @@ namespace SurveyStats
 
                 // Font order sets FontId: 0 is 10pt plain, 1 is 24pt bold, 2 is 10pt bold and 3 is
                 // 8pt bold. Inserting a font shifts every FontId after it.
-                Font fontTitle = new Font();
-                fontTitle.FontSize = new FontSize() { Val = 10 };
-                fontTitle.FontName = new FontName() { Val = "Arial" };
-                stylesheet.Fonts.Append(fontTitle);
+                Font fontNormal = new Font();
+                fontNormal.FontSize = new FontSize() { Val = 10 };
+                fontNormal.FontName = new FontName() { Val = "Arial" };
+                stylesheet.Fonts.Append(fontNormal);
 
                 Font fontTitleLarge = new Font();
                 fontTitleLarge.FontSize = new FontSize() { Val = 24 };
@@ -84,17 +84,17 @@ namespace SurveyStats
                 fontTitleLarge.Bold = new Bold();
                 stylesheet.Fonts.Append(fontTitleLarge);
 
-                Font fontTitle3 = new Font();
-                fontTitle3.FontSize = new FontSize() { Val = 10 };
-                fontTitle3.FontName = new FontName() { Val = "Arial" };
-                fontTitle3.Bold = new Bold();
-                stylesheet.Fonts.Append(fontTitle3);
+                Font fontLabel = new Font();
+                fontLabel.FontSize = new FontSize() { Val = 10 };
+                fontLabel.FontName = new FontName() { Val = "Arial" };
+                fontLabel.Bold = new Bold();
+                stylesheet.Fonts.Append(fontLabel);
 
-                Font fontTitle4 = new Font();
-                fontTitle4.FontSize = new FontSize() { Val = 8 };
-                fontTitle4.FontName = new FontName() { Val = "Arial" };
-                fontTitle4.Bold = new Bold();
-                stylesheet.Fonts.Append(fontTitle4);
+                Font fontColumnHeader = new Font();
+                fontColumnHeader.FontSize = new FontSize() { Val = 8 };
+                fontColumnHeader.FontName = new FontName() { Val = "Arial" };
+                fontColumnHeader.Bold = new Bold();
+                stylesheet.Fonts.Append(fontColumnHeader);
 
                 // border array
                 stylesheet.Borders = new Borders();
@@ -132,10 +132,10 @@ namespace SurveyStats
                 cellFormatTitle.BorderId = 1;
                 stylesheet.CellFormats.Append(cellFormatTitle);
 
-                CellFormat cellFormatTitle3 = new CellFormat() { FontId = 2 };          //index 2
-                cellFormatTitle3.Alignment = new Alignment() { Horizontal = HorizontalAlignmentValues.Center, WrapText = true };
-                cellFormatTitle3.BorderId = 1;
-                stylesheet.CellFormats.Append(cellFormatTitle3);
+                CellFormat cellFormatLabel = new CellFormat() { FontId = 2 };          //index 2
+                cellFormatLabel.Alignment = new Alignment() { Horizontal = HorizontalAlignmentValues.Center, WrapText = true };
+                cellFormatLabel.BorderId = 1;
+                stylesheet.CellFormats.Append(cellFormatLabel);
 
                 CellFormat cellFormatDate = new CellFormat();  //index 3
                 cellFormatDate.Alignment = new Alignment() { WrapText = true };
@@ -144,10 +144,10 @@ namespace SurveyStats
                 cellFormatDate.NumberFormatId = 14; // built-in format ID - native MM/DD/YYYY
                 stylesheet.CellFormats.Append(cellFormatDate);
 
-                CellFormat cellFormatTitle4 = new CellFormat() { FontId = 3 };          //index 4
-                cellFormatTitle4.Alignment = new Alignment() { Horizontal = HorizontalAlignmentValues.Center, WrapText = true };
-                cellFormatTitle4.BorderId = 1;
-                stylesheet.CellFormats.Append(cellFormatTitle4);
+                CellFormat cellFormatColumnHeader = new CellFormat() { FontId = 3 };          //index 4
+                cellFormatColumnHeader.Alignment = new Alignment() { Horizontal = HorizontalAlignmentValues.Center, WrapText = true };
+                cellFormatColumnHeader.BorderId = 1;
+                stylesheet.CellFormats.Append(cellFormatColumnHeader);
 
                 CellFormat cellFormatDataRow = new CellFormat();  //index 5
                 cellFormatDataRow.Alignment = new Alignment() { WrapText = true };
@@ -206,21 +206,21 @@ namespace SurveyStats
 
                 Row row2 = new Row() { RowIndex = 2 };
                 sheetData.Append(row2);
-                Cell cell1 = new Cell() { CellReference = "A2", StyleIndex = 2 };
-                row2.Append(cell1);
+                Cell cellA2 = new Cell() { CellReference = "A2", StyleIndex = 2 };
+                row2.Append(cellA2);
                 idx = InsertSharedStringItem("PI No", sharedStrings);
-                cell1.CellValue = new CellValue(idx.ToString());
-                cell1.DataType = new EnumValue<CellValues>(CellValues.SharedString);
-                Cell cell2 = new Cell() { CellReference = "B2", StyleIndex = 2 };
-                row2.Append(cell2);
+                cellA2.CellValue = new CellValue(idx.ToString());
+                cellA2.DataType = new EnumValue<CellValues>(CellValues.SharedString);
+                Cell cellB2 = new Cell() { CellReference = "B2", StyleIndex = 2 };
+                row2.Append(cellB2);
                 idx = InsertSharedStringItem("County", sharedStrings);
-                cell2.CellValue = new CellValue(idx.ToString());
-                cell2.DataType = new EnumValue<CellValues>(CellValues.SharedString);
-                Cell cell3 = new Cell() { CellReference = "C2", StyleIndex = 2 };
-                row2.Append(cell3);
+                cellB2.CellValue = new CellValue(idx.ToString());
+                cellB2.DataType = new EnumValue<CellValues>(CellValues.SharedString);
+                Cell cellC2 = new Cell() { CellReference = "C2", StyleIndex = 2 };
+                row2.Append(cellC2);
                 idx = InsertSharedStringItem("Date", sharedStrings);
-                cell3.CellValue = new CellValue(idx.ToString());
-                cell3.DataType = new EnumValue<CellValues>(CellValues.SharedString);
+                cellC2.CellValue = new CellValue(idx.ToString());
+                cellC2.DataType = new EnumValue<CellValues>(CellValues.SharedString);
 
                 Row row3 = new Row() { RowIndex = 3 };
                 sheetData.Append(row3);
