@@ -548,7 +548,6 @@ namespace SurveyStats
             // sort properties
             try
             {
-                ListView lv = (ListView)sender;
 
                 // which column?
                 GridViewColumnHeader gvch = e.OriginalSource as GridViewColumnHeader;

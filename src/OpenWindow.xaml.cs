@@ -58,7 +58,6 @@ namespace SurveyStats
 
         private void GVCHProject(object sender, RoutedEventArgs e)
         {
-            ListView lv = (ListView)sender;
             GridViewColumnHeader column = (e.OriginalSource as GridViewColumnHeader);
             bool dir = true;
             // Padding is the filler header right of the last column; clicks on it are ignored.

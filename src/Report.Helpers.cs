@@ -182,7 +182,7 @@ namespace SurveyStats
                     "<x:ClientData ObjectType=\"Checkbox\">\r\n" +
                     "<x:SizeWithCells/>\r\n" +
                     "<x:Anchor>\r\n" +
-                    "0, " + (i).ToString() + ", 0, 7, 1, 34, 1, 9</x:Anchor>\r\n" +
+                    "0, " + i.ToString() + ", 0, 7, 1, 34, 1, 9</x:Anchor>\r\n" +
                     "<x:AutoFill>False</x:AutoFill>\r\n" +
                     "<x:AutoLine>False</x:AutoLine>\r\n" +
                     "<x:TextVAlign>Center</x:TextVAlign>\r\n" +

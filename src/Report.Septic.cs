@@ -52,7 +52,7 @@ namespace SurveyStats
                 List<Property> properties = MainWindow.db.GetProperties(project.PI);
 
                 // create the document
-                document = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook); ;
+                document = SpreadsheetDocument.Create(filespec, SpreadsheetDocumentType.Workbook);
 
                 // The extended-properties part describes a single worksheet. Its HeadingPairs
                 // count "1" and its one title entry must stay in step with the one Sheet added to
@@ -67,7 +67,7 @@ namespace SurveyStats
                 extendedFilePropertiesPart1.Properties.ScaleCrop = new DocumentFormat.OpenXml.ExtendedProperties.ScaleCrop();
                 extendedFilePropertiesPart1.Properties.ScaleCrop.Text = "false";
                 extendedFilePropertiesPart1.Properties.HeadingPairs = new DocumentFormat.OpenXml.ExtendedProperties.HeadingPairs();
-                extendedFilePropertiesPart1.Properties.HeadingPairs.VTVector = new DocumentFormat.OpenXml.VariantTypes.VTVector() { BaseType = DocumentFormat.OpenXml.VariantTypes.VectorBaseValues.Variant, Size = (UInt32Value)2U };
+                extendedFilePropertiesPart1.Properties.HeadingPairs.VTVector = new DocumentFormat.OpenXml.VariantTypes.VTVector() { BaseType = DocumentFormat.OpenXml.VariantTypes.VectorBaseValues.Variant, Size = 2U };
 
                 DocumentFormat.OpenXml.VariantTypes.Variant variant1 = new DocumentFormat.OpenXml.VariantTypes.Variant();
                 extendedFilePropertiesPart1.Properties.HeadingPairs.VTVector.Append(variant1);
@@ -84,7 +84,7 @@ namespace SurveyStats
                 variant2.Append(vTInt321);
 
                 extendedFilePropertiesPart1.Properties.TitlesOfParts = new DocumentFormat.OpenXml.ExtendedProperties.TitlesOfParts();
-                extendedFilePropertiesPart1.Properties.TitlesOfParts.VTVector = new DocumentFormat.OpenXml.VariantTypes.VTVector() { BaseType = DocumentFormat.OpenXml.VariantTypes.VectorBaseValues.Lpstr, Size = (UInt32Value)1U };
+                extendedFilePropertiesPart1.Properties.TitlesOfParts.VTVector = new DocumentFormat.OpenXml.VariantTypes.VTVector() { BaseType = DocumentFormat.OpenXml.VariantTypes.VectorBaseValues.Lpstr, Size = 1U };
 
                 DocumentFormat.OpenXml.VariantTypes.VTLPSTR vTLPSTR2 = new DocumentFormat.OpenXml.VariantTypes.VTLPSTR();
                 vTLPSTR2.Text = "Sheet1";
@@ -125,8 +125,8 @@ namespace SurveyStats
 
                 alternateContentChoice1.Append(absolutePath1);
 
-                WorkbookView workbookView = new WorkbookView { XWindow = 0, YWindow = 0, WindowWidth = (UInt32Value)24120U,
-                    WindowHeight = (UInt32Value)8730U };
+                WorkbookView workbookView = new WorkbookView { XWindow = 0, YWindow = 0, WindowWidth = 24120U,
+                    WindowHeight = 8730U };
                 workbookView.SetAttribute(new OpenXmlAttribute("xr2", "uid", "http://schemas.microsoft.com/office/spreadsheetml/2015/revision2", "{18BDA760-3770-45B2-9A8E-AD9FD77602C8}"));
                 wbp.Workbook.Append(new BookViews(workbookView));
 
@@ -134,12 +134,12 @@ namespace SurveyStats
                 Sheets sheets = new Sheets();
                 Sheet sheet = new Sheet();
                 sheet.Name = "Septic";
-                sheet.SheetId = (UInt32Value)1U;
+                sheet.SheetId = 1U;
                 sheet.Id = "rId1";
                 sheets.Append(sheet);
 
                 wbp.Workbook.Append(sheets);
-                wbp.Workbook.Append(new CalculationProperties { CalculationId = (UInt32Value)171027U });
+                wbp.Workbook.Append(new CalculationProperties { CalculationId = 171027U });
 
                 WorkbookExtensionList wbel = new WorkbookExtensionList();
                 wbp.Workbook.Append(wbel);
@@ -265,11 +265,11 @@ namespace SurveyStats
                 DocumentFormat.OpenXml.Spreadsheet.Columns columns = new DocumentFormat.OpenXml.Spreadsheet.Columns();
                 // Column 1 to 2 means A through B share width 10. Later entries each cover one
                 // column, C through F.
-                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = (UInt32Value)(uint)1, Max = (UInt32Value)(uint)2, Width = 10, CustomWidth = true });
-                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = (UInt32Value)(uint)3, Max = (UInt32Value)(uint)3, Width = 20, CustomWidth = true });
-                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = (UInt32Value)(uint)4, Max = (UInt32Value)(uint)4, Width = 35, CustomWidth = true });
-                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = (UInt32Value)(uint)5, Max = (UInt32Value)(uint)5, Width = 23, CustomWidth = true });
-                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = (UInt32Value)(uint)6, Max = (UInt32Value)(uint)6, Width = 20, CustomWidth = true });
+                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = 1, Max = 2, Width = 10, CustomWidth = true });
+                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = 3, Max = 3, Width = 20, CustomWidth = true });
+                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = 4, Max = 4, Width = 35, CustomWidth = true });
+                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = 5, Max = 5, Width = 23, CustomWidth = true });
+                columns.Append(new DocumentFormat.OpenXml.Spreadsheet.Column() { Min = 6, Max = 6, Width = 20, CustomWidth = true });
                 wwp.Worksheet.Append(columns);
 
                 wwp.Worksheet.SheetDimension = new SheetDimension() { Reference = "A1" };
@@ -278,7 +278,7 @@ namespace SurveyStats
                 SheetView sheetView = new SheetView
                 {
                     TabSelected = true,
-                    WorkbookViewId = (UInt32Value)0U
+                    WorkbookViewId = 0U
                 };
 
                 sheetViews.Append(sheetView);
@@ -341,7 +341,7 @@ namespace SurveyStats
                 "</v:shapetype>");
 
                 Row newRow = new Row();
-                newRow.RowIndex = (UInt32Value)1U;
+                newRow.RowIndex = 1U;
                 sheetData.Append(newRow);
 
                 Cell cell = new Cell();
@@ -386,7 +386,7 @@ namespace SurveyStats
                 sheetMergeCells.Append(new MergeCell() { Reference = new StringValue("A1:F1") });
 
                 newRow = new Row();
-                newRow.RowIndex = (UInt32Value)2U;
+                newRow.RowIndex = 2U;
                 sheetData.Append(newRow);
 
                 cell = new Cell();
@@ -422,7 +422,7 @@ namespace SurveyStats
 
 
                 newRow = new Row();
-                newRow.RowIndex = (UInt32Value)3U;
+                newRow.RowIndex = 3U;
                 sheetData.Append(newRow);
 
                 cell = new Cell();
@@ -460,11 +460,11 @@ namespace SurveyStats
                 // Row 4 is left empty as a spacer between the project header and the column
                 // headings.
                 newRow = new Row();
-                newRow.RowIndex = (UInt32Value)4U;
+                newRow.RowIndex = 4U;
                 sheetData.Append(newRow);
 
                 newRow = new Row();
-                newRow.RowIndex = (UInt32Value)5U;
+                newRow.RowIndex = 5U;
                 sheetData.Append(newRow);
 
                 cell = new Cell();
@@ -525,7 +525,7 @@ namespace SurveyStats
                 foreach (Property property in properties)
                 {
                     newRow = new Row();
-                    newRow.RowIndex = (UInt32Value)(uint)(i);
+                    newRow.RowIndex = (uint)i;
                     sheetData.Append(newRow);
 
                     cell = new Cell();
