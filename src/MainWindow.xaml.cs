@@ -54,9 +54,7 @@ namespace SurveyStats
             this.Width = Properties.Settings.Default.frmWidth;
             this.Height = Properties.Settings.Default.frmHeight;
 
-            // SetWidth also touches newWindow and openWindow, which are not created until later.
-            // Those failures are swallowed, and the dialog sizes are set on the first Size menu
-            // choice.
+            // SetWidth also sizes newWindow and openWindow, which are created above.
             SetWidth(size);
 
             // lvProject holds the single projectCur object for the life of the window. Handlers
